@@ -5,8 +5,8 @@ using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
-using sacd_extract_GUI.Backend;
-using sacd_extract_GUI.Core;
+using static sacd_extract_GUI.Backend;
+using static sacd_extract_GUI.Core;
 
 
 namespace sacd_extract_GUI {
