@@ -38,6 +38,7 @@ namespace sacd_extract_GUI
             char[] fmime = new char[in_MIMEHeader.Length];
             StreamReader fr = new StreamReader(in_Path);
             fr.Read(fmime, 0, fmime.Length);
+            fr.Close();
 
             for (int i = 0; i < in_MIMEHeader.Length; i++)
             {
