@@ -110,7 +110,7 @@ namespace sacd_extract_GUI {
 			m_TableLayoutPanel_Params.RowStyles.Add( new RowStyle( SizeType.Percent, 100 ) );			// [0]
 			m_TableLayoutPanel_Params.AutoSize		= true;
 
-			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Params, 2, 0 );
+			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Params, 0, 1 );
 			m_TableLayoutPanel.SetColumnSpan( m_TableLayoutPanel_Params, 3 );
 
 			// place in the middle of my preffered layout table
@@ -133,7 +133,7 @@ namespace sacd_extract_GUI {
 			m_TableLayoutPanel_Grids.RowCount		= 1;
 			m_TableLayoutPanel_Grids.RowStyles.Add( new RowStyle( SizeType.Percent, 100 ) );		// [0]
 
-			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Grids, 3, 0 );
+			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Grids, 0, 2 );
 			m_TableLayoutPanel.SetColumnSpan( m_TableLayoutPanel_Grids, 3 );
 			m_TableLayoutPanel_Grids.Dock = DockStyle.Fill;
 
@@ -256,7 +256,7 @@ namespace sacd_extract_GUI {
 			m_TableLayoutPanel_Buttons_Files.RowStyles.Add( new RowStyle( SizeType.Percent, 100 ) );		// [0]
 			m_TableLayoutPanel_Buttons_Files.AutoSize		= true;
 
-			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Buttons_Files, 4, 0 );
+			m_TableLayoutPanel.Controls.Add( m_TableLayoutPanel_Buttons_Files, 0, 3 );
 			m_TableLayoutPanel.SetColumnSpan( m_TableLayoutPanel_Buttons_Files, 3 );
 			m_TableLayoutPanel_Buttons_Files.Dock = DockStyle.Fill;
 
@@ -282,19 +282,19 @@ namespace sacd_extract_GUI {
 			//=============================
 			// {path to save}
 			m_Label_PathTo_Save							= new Label();
-			m_TableLayoutPanel.Controls.Add( m_Label_PathTo_Save, 5, 0 );
+			m_TableLayoutPanel.Controls.Add( m_Label_PathTo_Save, 0, 4 );
 			m_TableLayoutPanel.SetColumnSpan( m_Label_PathTo_Save, 3 );
 			m_Label_PathTo_Save.Text					= "Path to save: (drag&&drop avail)";
 			m_Label_PathTo_Save.TextAlign				= ContentAlignment.BottomLeft;
 			m_Label_PathTo_Save.AutoSize				= true;
 
 			m_TextBox_PathTo_Save						= new TextBox();
-			m_TableLayoutPanel.Controls.Add( m_TextBox_PathTo_Save, 6, 0 );
+			m_TableLayoutPanel.Controls.Add( m_TextBox_PathTo_Save, 0, 5 );
 			m_TableLayoutPanel.SetColumnSpan( m_TextBox_PathTo_Save, 2 );
 			m_TextBox_PathTo_Save.Dock					= DockStyle.Fill;
 
 			m_Button_Find_Save							= new Button();
-			m_TableLayoutPanel.Controls.Add( m_Button_Find_Save, 6, 2 );
+			m_TableLayoutPanel.Controls.Add( m_Button_Find_Save, 2, 5 );
 			m_Button_Find_Save.Text						= @"...";
 			m_Button_Find_Save.AutoSize					= true;
 			m_Button_Find_Save.AutoSizeMode				= AutoSizeMode.GrowAndShrink;
@@ -315,6 +315,13 @@ namespace sacd_extract_GUI {
 
 			m_DataGridView_Tracks.CurrentCellDirtyStateChanged += new EventHandler( m_DataGridView_Tracks_CurrentCellDirtyStateChanged );
 			m_DataGridView_Tracks.CellValueChanged			+= new DataGridViewCellEventHandler( m_DataGridView_Tracks_CellValueChanged );
+
+			// Mono raises no CurrentCellDirtyStateChanged, so there a click on a box is committed
+			// on CellContentClick, which comes after the box has toggled. The edit is ended there
+			// too: Mono raises CellValueChanged on every commit, and leaving a cell still in edit
+			// mode would commit the same click again.
+			m_DataGridView_Files.CellContentClick			+= new DataGridViewCellEventHandler( DataGridView_CellContentClick );
+			m_DataGridView_Tracks.CellContentClick			+= new DataGridViewCellEventHandler( DataGridView_CellContentClick );
 
 			// pseudo Drag&Drop
 			m_DataGridView_Files.AllowDrop = true;
@@ -425,6 +432,10 @@ namespace sacd_extract_GUI {
             }
 		} // void m_DataGridView_Files_CurrentCellDirtyStateChanged( object sender, EventArgs e ) {
 		//========================
+		void DataGridView_CellContentClick( object sender, DataGridViewCellEventArgs e ) {
+			( (DataGridView)sender ).EndEdit();
+		} // void DataGridView_CellContentClick( object sender, DataGridViewCellEventArgs e ) {
+		//========================
 		private void m_DataGridView_Files_CellValueChanged( object sender, DataGridViewCellEventArgs e ) {
 			// Find My ISO info
 			Guid iso_uid = m_DataGridView_Files_Bind[ e.RowIndex ];
@@ -486,11 +497,14 @@ namespace sacd_extract_GUI {
 			// Each element is one row's cell values, in the order check, number, title.
 			List<object[]> TrackList = MultipleFiles.ISOFiles[ iso_uid ].GetTracklist();
 
-			// Fill Tracks
+			// Fill Tracks. Filling raises CellValueChanged for each cell, which is not a click on a
+			// track, so the edit handler is detached meanwhile.
+			m_DataGridView_Tracks.CellValueChanged -= m_DataGridView_Tracks_CellValueChanged;
 			for( int i = 0; i < TrackList.Count; i++ ) {
 				object[] row = TrackList[ i ];
 				m_DataGridView_Tracks.Rows.Add( row );
 			}
+			m_DataGridView_Tracks.CellValueChanged += m_DataGridView_Tracks_CellValueChanged;
 		} // void m_DataGridView_Files_SelectionChanged( object sender, EventArgs e ) {
 		//========================
 		private void m_DataGridView_Files_DragEnter( object sender, DragEventArgs e ) {
@@ -619,15 +633,24 @@ namespace sacd_extract_GUI {
 				return;
 			}
 
-			foreach( DataGridViewRow row in m_DataGridView_Files.SelectedRows ) {
-				Guid iso_uid = m_DataGridView_Files_Bind[ row.Index ];
-				// The file is removed from the shared MultipleFiles store as well as from the
-				// grid.
-				MultipleFiles.RemoveISO( iso_uid );
-
-				m_DataGridView_Files.RowCount--;
-				m_DataGridView_Files_Bind.Remove( row.Index );
+			// The selected files are removed from the shared MultipleFiles store as well as from
+			// the grid. The others are bound again, in their order, to the rows that remain.
+			List<Guid> kept = new List<Guid>();
+			for( int i = 0; i < m_DataGridView_Files.RowCount; i++ ) {
+				Guid iso_uid = m_DataGridView_Files_Bind[ i ];
+				if( m_DataGridView_Files.Rows[ i ].Selected ) {
+					MultipleFiles.RemoveISO( iso_uid );
+				} else {
+					kept.Add( iso_uid );
+				}
 			}
+
+			m_DataGridView_Files.ClearSelection();
+			m_DataGridView_Files_Bind.Clear();
+			for( int i = 0; i < kept.Count; i++ ) {
+				m_DataGridView_Files_Bind.Add( i, kept[ i ] );
+			}
+			m_DataGridView_Files.RowCount = kept.Count;
 		} // private void m_Button_DeleteISOFile_Click( object sender, EventArgs e ) {
 		//========================
 		private void m_Button_SelectTracks_Click( object sender, EventArgs e ) {
