@@ -29,10 +29,14 @@ namespace sacd_extract_GUI.Tests {
 			return (bool)args[ 2 ] ? (Core.ISOInfo)args[ 3 ] : null;
 		}
 		//========================
-		public ExtractorTests() {
+		public static void RemoveAllISO() {
 			foreach( Guid id in Backend.MultipleFiles.ISOFiles.Keys.ToList() ) {
 				Backend.MultipleFiles.RemoveISO( id );
 			}
+		}
+		//========================
+		public ExtractorTests() {
+			RemoveAllISO();
 		}
 		//========================
 		[Fact]

@@ -18,9 +18,7 @@ namespace sacd_extract_GUI.Tests {
 		Button			m_Remove;
 		//========================
 		public TabMultipleFilesTests() {
-			foreach( Guid id in Backend.MultipleFiles.ISOFiles.Keys.ToList() ) {
-				Backend.MultipleFiles.RemoveISO( id );
-			}
+			ExtractorTests.RemoveAllISO();
 			m_Form = new FormMain();
 			m_Form.Show();
 			FormMainTests.Field<TextBox>( m_Form, "m_TextBox_PathTo_sacd_extract_app" ).Text = ExtractorTests.StandIn;
@@ -38,12 +36,9 @@ namespace sacd_extract_GUI.Tests {
 			typeof( Control ).GetMethod( in_Method, BindingFlags.NonPublic | BindingFlags.Instance ).Invoke( in_Control, new[] { in_Args } );
 		}
 		//========================
-		/// <summary>Drops an image on the files grid, as a user adds one, and lets the message loop run until its row is there.</summary>
-		string Drop( string in_Image ) {
-			int rows = m_Files.RowCount;
+		/// <summary>Drops an image on the files grid, as a user adds one; its worker adds it while Pump runs the message loop.</summary>
+		void Drop( string in_Image ) {
 			Call( m_Files, "OnDragDrop", new DragEventArgs( new DataObject( DataFormats.FileDrop, new[] { in_Image } ), 0, 0, 0, DragDropEffects.All, DragDropEffects.Move ) );
-			Pump( () => m_Files.RowCount > rows );
-			return in_Image;
 		}
 		//========================
 		static void Pump( Func<bool> in_Until ) {
@@ -69,7 +64,7 @@ namespace sacd_extract_GUI.Tests {
 		public void RemovingTheMiddleImageLeavesTheOthersInTheirRows() {
 			string[] images = { ExtractorTests.Image( ExtractorTests.TwoAreas ), ExtractorTests.Image( ExtractorTests.TwoAreas ), ExtractorTests.Image( ExtractorTests.TwoAreas ) };
 			foreach( string image in images ) {
-				Call( m_Files, "OnDragDrop", new DragEventArgs( new DataObject( DataFormats.FileDrop, new[] { image } ), 0, 0, 0, DragDropEffects.All, DragDropEffects.Move ) );
+				Drop( image );
 			}
 			Pump( () => m_Files.RowCount == 3 );
 			List<object> shown = Enumerable.Range( 0, 3 ).Select( i => m_Files[ 1, i ].Value ).ToList();
