@@ -88,8 +88,12 @@ namespace sacd_extract_GUI
             /// <param name="in_Uniqueidentifier">The unique ID of the ISO to remove</param>
             public static void RemoveISO(Guid in_Uniqueidentifier)
             {
+                // An inactive image was already taken off the total when it was made inactive.
+                if (m_ISOFiles[in_Uniqueidentifier].Active)
+                {
+                    m_TotalFiles--;
+                }
                 m_ISOFiles.Remove(in_Uniqueidentifier);
-                m_TotalFiles--;
             }
             #endregion
 

@@ -72,6 +72,22 @@ namespace sacd_extract_GUI.Tests {
 		}
 		//========================
 		[Fact]
+		public void ProgressCountsOnlyTheActiveImages() {
+			Core.ISOInfo removed = Add( Image( TwoAreas ) );
+			removed.Active = false;
+			Backend.MultipleFiles.RemoveISO( removed.Uniqueidentifier );
+			Add( Image( TwoAreas ) );
+			Add( Image( TwoAreas ) );
+			int steps = 0;
+
+			Backend.MultipleFiles.ExtractTracks( new object[] { StandIn, Folder(),
+				new EventHandler( ( o, e ) => steps++ ), new EventHandler( ( o, e ) => { } ) } );
+
+			// Each image prints totals 0 to 100; the two together make one bar of 100 steps.
+			Assert.InRange( steps, 90, 101 );
+		}
+		//========================
+		[Fact]
 		public void StopEndsTheExtractorAndReportsFalse() {
 			string save = Folder();
 			ManualResetEvent started = new ManualResetEvent( false );
