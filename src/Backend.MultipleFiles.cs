@@ -47,38 +47,33 @@ namespace sacd_extract_GUI
                     return;
                 }
 
-                // The tab adds each image on a worker of its own; the adds must not overlap, for the
-                // settings file and m_ISOFiles are written here.
-                lock (m_ISOFiles)
-                {
-                    Core.ISOInfo newISOFile = new Core.ISOInfo(in_Path_ISO, _list);
-                    newISOFile.Uniqueidentifier = Guid.NewGuid();
-                    // Each new image starts from the tab's saved defaults, so later changes to one
-                    // image never touch the others.
-                    newISOFile._2 = AppSettings.Default._TabMultipleFile_2ch_tracks;
-                    newISOFile._m = AppSettings.Default._TabMultipleFile_mch_tracks;
-                    newISOFile._e = AppSettings.Default._TabMultipleFile_output_dsdiff_em;
-                    newISOFile._p = AppSettings.Default._TabMultipleFile_output_dsdiff;
-                    newISOFile._s = AppSettings.Default._TabMultipleFile_output_dsf;
-                    newISOFile._c = AppSettings.Default._TabMultipleFile_convert_dst;
-                    newISOFile._C = AppSettings.Default._TabMultipleFile_export_cue;
-                    AppSettings.Default._TabMultipleFile_LastPathTo_ISO = in_Path_ISO;
-                    AppSettings.Default.Save();
+                Core.ISOInfo newISOFile = new Core.ISOInfo(in_Path_ISO, _list);
+                newISOFile.Uniqueidentifier = Guid.NewGuid();
+                // Each new image starts from the tab's saved defaults, so later changes to one
+                // image never touch the others.
+                newISOFile._2 = AppSettings.Default._TabMultipleFile_2ch_tracks;
+                newISOFile._m = AppSettings.Default._TabMultipleFile_mch_tracks;
+                newISOFile._e = AppSettings.Default._TabMultipleFile_output_dsdiff_em;
+                newISOFile._p = AppSettings.Default._TabMultipleFile_output_dsdiff;
+                newISOFile._s = AppSettings.Default._TabMultipleFile_output_dsf;
+                newISOFile._c = AppSettings.Default._TabMultipleFile_convert_dst;
+                newISOFile._C = AppSettings.Default._TabMultipleFile_export_cue;
+                AppSettings.Default._TabMultipleFile_LastPathTo_ISO = in_Path_ISO;
+                AppSettings.Default.Save();
 
-                    newISOFile.ActiveChanged += HandleActiveChanged;
+                newISOFile.ActiveChanged += HandleActiveChanged;
 
 
-                    m_ISOFiles.Add(newISOFile.Uniqueidentifier, newISOFile);
-                    // New images start active, so they count toward the progress total at once.
-                    m_TotalFiles++;
+                m_ISOFiles.Add(newISOFile.Uniqueidentifier, newISOFile);
+                // New images start active, so they count toward the progress total at once.
+                m_TotalFiles++;
 
 
 
 
 
-                    o[2] = true;
-                    o[3] = newISOFile;
-                }
+                o[2] = true;
+                o[3] = newISOFile;
 
 
             }

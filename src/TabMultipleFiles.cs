@@ -753,8 +753,12 @@ namespace sacd_extract_GUI {
 			object[] Args	= (object[])in_Args;
 
 			// MultipleFiles.AddISO receives the same array and its results are read back from it.
-			// Slot 2 holds the success flag and slot 3 holds the new ISOInfo.
-			MultipleFiles.AddISO( Args );
+			// Slot 2 holds the success flag and slot 3 holds the new ISOInfo. Each image has a
+			// worker of its own, and their adds must not overlap: each writes the settings file
+			// and the shared store.
+			lock( MultipleFiles.ISOFiles ) {
+				MultipleFiles.AddISO( Args );
+			}
 			string app		= (string)Args[ 0 ];
 			bool done		= (bool)Args[ 2 ];
 			ISOInfo iso		= (ISOInfo)Args[ 3 ];
