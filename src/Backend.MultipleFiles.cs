@@ -192,10 +192,12 @@ namespace sacd_extract_GUI
 
                 }
 
-                // Resets the flag so the next batch is not stopped before it starts.
+                // A stopped batch reports false. The flag is then reset so the next batch is not
+                // stopped before it starts.
+                bool _stopped = Core.stop_flag;
                 Core.stop_flag = false;
 
-                in_CallbackProcessDone.Invoke(true, null);
+                in_CallbackProcessDone.Invoke(!_stopped, null);
             }
             #endregion
 

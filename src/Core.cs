@@ -112,6 +112,12 @@ namespace sacd_extract_GUI
             {
                 sacd_extract = LocalProcessObject;
             }
+            // A Stop that came before the process was published found nothing to kill, so it is
+            // carried out now.
+            if (stop_flag)
+            {
+                Stop();
+            }
 
             string ln;
             string lastValue = string.Empty;
@@ -136,6 +142,7 @@ namespace sacd_extract_GUI
             // ReadLine returns null when the output closes, which happens both on normal exit and
             // after Kill.
             LocalProcessObject.WaitForExit();
+            LocalProcessObject.Close();
 
             lock (sacd_extract_lock)
             {
@@ -469,9 +476,10 @@ namespace sacd_extract_GUI
                 }
 
                 // The defaults are set on the backing fields, so no change events are raised
-                // during construction. Stereo and _p start selected.
+                // during construction. Stereo, when the image has a stereo area, and _p start
+                // selected.
                 _Active = true;
-                __2 = true;
+                __2 = _2ch;
                 __p = true;
 
                 // All tracks start selected, numbered from 1, which is why the text is "All".
@@ -538,6 +546,8 @@ namespace sacd_extract_GUI
                 LocalProcessObject.Start();
 
                 string o = LocalProcessObject.StandardOutput.ReadToEnd();
+                LocalProcessObject.WaitForExit();
+                LocalProcessObject.Close();
                 
                 string t1 = "\tTrack Count: ";
                 string t2 = "\tSpeaker config: ";

@@ -109,6 +109,8 @@ namespace sacd_extract_GUI {
 		//========================
 		void m_Button_Run_Click( object sender, EventArgs e ) {
 			m_ProgressBar.Value = 0;
+			// A Stop pressed while nothing ran must not end this run before it starts.
+			Core.stop_flag = false;
 			( (FuncTab)m_TabControl.SelectedTab ).Run();
 		} // void m_Button_Run_Click( object sender, EventArgs e ) {
 		//========================

@@ -611,6 +611,7 @@ namespace sacd_extract_GUI {
 					}
 				}
 			}
+			dlg.Dispose();
 		}//private void m_Button_AddISOFile_Click( object sender, EventArgs e ) {
 		//========================
 		void PathTo_ISO_Warning() {
@@ -711,6 +712,7 @@ namespace sacd_extract_GUI {
 					PathTo_Save_Warning();
 				}
 			}
+			dlg.Dispose();
 		} // private void m_Button_Find_Save_Click( object sender, EventArgs e ) {
 		//========================
 		void PathTo_Save_Warning() {

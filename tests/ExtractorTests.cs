@@ -19,7 +19,7 @@ namespace sacd_extract_GUI.Tests {
 			return path;
 		}
 		//========================
-		static string Folder() {
+		public static string Folder() {
 			return Directory.CreateDirectory( Path.Combine( Path.GetTempPath(), Guid.NewGuid().ToString() ) ).FullName;
 		}
 		//========================
@@ -89,23 +89,21 @@ namespace sacd_extract_GUI.Tests {
 		//========================
 		[Fact]
 		public void StopEndsTheExtractorAndReportsFalse() {
+			Add( Image( TwoAreas ) );
 			string save = Folder();
 			ManualResetEvent started = new ManualResetEvent( false );
 			object completed = null;
-			Thread run = new Thread( Core.ExtractTracks );
-			run.Start( new object[] { StandIn, "-2 -p -i\"" + Image( TwoAreas ) + "\"", save,
+			Thread run = new Thread( Backend.MultipleFiles.ExtractTracks );
+			run.Start( new object[] { StandIn, save,
 				new EventHandler( ( o, e ) => started.Set() ),
 				new EventHandler( ( o, e ) => completed = o ) } );
-			try {
-				Assert.True( started.WaitOne( 10000 ) );
-				Core.Stop();
-				Assert.True( run.Join( 10000 ) );
-			} finally {
-				Core.stop_flag = false;
-			}
+			Assert.True( started.WaitOne( 10000 ) );
+			Core.Stop();
+			Assert.True( run.Join( 10000 ) );
 
 			Assert.Equal( false, completed );
 			Assert.Empty( Directory.GetFiles( save ) );
+			Assert.False( Core.stop_flag );
 		}
 	}
 }

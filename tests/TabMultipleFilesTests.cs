@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -16,6 +17,7 @@ namespace sacd_extract_GUI.Tests {
 		DataGridView	m_Files;
 		DataGridView	m_Tracks;
 		Button			m_Remove;
+		TextBox			m_Save;
 		//========================
 		public TabMultipleFilesTests() {
 			ExtractorTests.RemoveAllISO();
@@ -26,6 +28,7 @@ namespace sacd_extract_GUI.Tests {
 			m_Files = FormMainTests.Field<DataGridView>( tab, "m_DataGridView_Files" );
 			m_Tracks = FormMainTests.Field<DataGridView>( tab, "m_DataGridView_Tracks" );
 			m_Remove = FormMainTests.Field<Button>( tab, "m_Button_DeleteISOFile" );
+			m_Save = FormMainTests.Field<TextBox>( tab, "m_TextBox_PathTo_Save" );
 		}
 		//========================
 		public void Dispose() {
@@ -100,6 +103,22 @@ namespace sacd_extract_GUI.Tests {
 			Call( m_Tracks, "OnMouseDown", new MouseEventArgs( MouseButtons.Left, 1, title.X + 2, title.Y + 2, 0 ) );
 			Application.DoEvents();
 			Assert.Equal( "1,3", Backend.MultipleFiles.ISOFiles.Values.Single().SelectedTracksString );
+		}
+		//========================
+		[Fact]
+		public void RunAfterAStopWhileIdleExtractsAndFillsTheBar() {
+			Drop( ExtractorTests.Image( ExtractorTests.TwoAreas ) );
+			Pump( () => m_Files.RowCount == 1 );
+			m_Save.Text = ExtractorTests.Folder();
+			ProgressBar bar = FormMainTests.Field<ProgressBar>( m_Form, "m_ProgressBar" );
+
+			FormMainTests.Field<Button>( m_Form, "m_Button_Stop" ).PerformClick();
+			FormMainTests.Field<Button>( m_Form, "m_Button_Run" ).PerformClick();
+			// The tab is disabled while it runs.
+			Pump( () => m_Remove.Enabled );
+
+			Assert.Equal( 3, Directory.GetFiles( m_Save.Text ).Length );
+			Assert.Equal( bar.Maximum, bar.Value );
 		}
 	}
 }
