@@ -116,9 +116,9 @@ namespace sacd_extract_GUI
             {
                 // Active already holds the new value here, so a switch to active adds one to the
                 // total and a switch away removes one.
-                bool _previousActive = m_ISOFiles[(Guid)sender].Active;
+                bool _active = m_ISOFiles[(Guid)sender].Active;
 
-                if (_previousActive)
+                if (_active)
                 {
                     m_TotalFiles++;
                 }
@@ -133,8 +133,8 @@ namespace sacd_extract_GUI
             public static void ExtractTracks(object in_Args)
             {
                 object[] o = (object[])in_Args;
-                string in_Output = (string)o[0];
-                string in_Path_SACDr = (string)o[1];
+                string in_Path_SACDr = (string)o[0];
+                string in_Output = (string)o[1];
                 EventHandler in_CallbackProcessChanged = (EventHandler)o[2];
                 EventHandler in_CallbackProcessDone = (EventHandler)o[3];
                 float _sessionpercent = 0.0f;
@@ -176,9 +176,9 @@ namespace sacd_extract_GUI
                     // The same argument layout as Core.ExtractTracks is reused; this image's done
                     // callback does nothing, so only the batch reports done.
                     o = new object[] {
-                                in_Output,
-                                _optionString,
                                 in_Path_SACDr,
+                                _optionString,
+                                in_Output,
                                 new EventHandler(delegate (object param0, EventArgs param1)
                                 {
                                     ExtractTracksProgressChanged(ref _sessionpercent, in_CallbackProcessChanged);
@@ -207,12 +207,12 @@ namespace sacd_extract_GUI
                 // Each call adds 1/m_TotalFiles. With 4 active files the steps are 0.25, and the
                 // callback fires once the sum reaches the next whole number, i.e. every fourth
                 // call.
-                float _modulus = (1.0f / m_TotalFiles);
-                int _tempOldPercent = (int)inout_SessionPercent + 1;
+                float _step = (1.0f / m_TotalFiles);
+                int _nextPercent = (int)inout_SessionPercent + 1;
 
-                inout_SessionPercent = inout_SessionPercent + _modulus;
+                inout_SessionPercent = inout_SessionPercent + _step;
 
-                if (inout_SessionPercent >= _tempOldPercent)
+                if (inout_SessionPercent >= _nextPercent)
                 {
                     in_CallbackProcessChanged(null, null);  //Update in visible progress bar
                 }
