@@ -150,7 +150,7 @@ namespace sacd_extract_GUI
                 // false. Otherwise the field is cleared and completion is reported with true.
                 if (sacd_extract == null)
                 {
-                    in_ExtractionThreadCompleted((false), null);
+                    in_ExtractionThreadCompleted(false, null);
                     return;
                 }
                 else
@@ -159,9 +159,7 @@ namespace sacd_extract_GUI
                 }
             }
 
-            in_ExtractionThreadCompleted((true), null);
-
-            return;
+            in_ExtractionThreadCompleted(true, null);
         }
         #endregion
 
@@ -533,10 +531,9 @@ namespace sacd_extract_GUI
             /// </summary>
             public static List<AreaInfo> GetAreas(string in_sacd_extract_app_FilePath, string in_ISO_FilePath)
             {
-                string sacd_applicationName = in_sacd_extract_app_FilePath;
                 string sacd_arguments = "-P -i\"" + in_ISO_FilePath + "\"";
 
-                ProcessStartInfo StartInfo = new ProcessStartInfo(sacd_applicationName, sacd_arguments);
+                ProcessStartInfo StartInfo = new ProcessStartInfo(in_sacd_extract_app_FilePath, sacd_arguments);
 
                 Process LocalProcessObject = new Process();
                 LocalProcessObject.StartInfo = StartInfo;
@@ -549,8 +546,8 @@ namespace sacd_extract_GUI
                 LocalProcessObject.WaitForExit();
                 LocalProcessObject.Close();
                 
-                string t1 = "\tTrack Count: ";
-                string t2 = "\tSpeaker config: ";
+                string track_count = "\tTrack Count: ";
+                string speaker_config = "\tSpeaker config: ";
 
                 int i = 0;
 
@@ -560,15 +557,14 @@ namespace sacd_extract_GUI
                 // Range j is matched to tmp_Areas[j] by position.
                 List<Range> ranges = new List<Range>();
 
-                i = o.IndexOf(t1, i);
+                i = o.IndexOf(track_count, i);
                 if (i >= 0)
                 {
                     ranges.Add(new Range());
                     Range current_range = ranges[0];
                     current_range.Start = i;
-                    ranges[0] = current_range;
                     
-                    i += t1.Length;
+                    i += track_count.Length;
 
                     while(true)
                     {
@@ -583,13 +579,13 @@ namespace sacd_extract_GUI
 
                         int Area_C_num = Convert.ToInt32(Area_C_val);
 
-                        i = o.IndexOf(t2, i);
+                        i = o.IndexOf(speaker_config, i);
                         if (i < 0)
                         {
                             break;
                         }
 
-                        i += t2.Length;
+                        i += speaker_config.Length;
                         x = o.IndexOf(" ", i);
                         if (x < 0)
                         {
@@ -610,7 +606,7 @@ namespace sacd_extract_GUI
                         ao.Tracks = tracklist;
                         tmp_Areas.Add(ao);
 
-                        i = o.IndexOf(t1, i);
+                        i = o.IndexOf(track_count, i);
                         if (i < 0)
                         {
                             break;
@@ -619,14 +615,12 @@ namespace sacd_extract_GUI
                         {
                             current_range = ranges[ranges.Count - 1];
                             current_range.End = i;
-                            ranges[ranges.Count - 1] = current_range;
 
                             ranges.Add(new Range());
                             current_range = ranges[ranges.Count - 1];
                             current_range.Start = i;
-                            ranges[ranges.Count - 1] = current_range;
 
-                            i += t1.Length;
+                            i += track_count.Length;
                         }
                     }
 
@@ -634,7 +628,6 @@ namespace sacd_extract_GUI
                     {
                         current_range = ranges[ranges.Count - 1];
                         current_range.End = o.Length;
-                        ranges[ranges.Count - 1] = current_range;
                     }
                 }
 
@@ -648,7 +641,6 @@ namespace sacd_extract_GUI
                 {
                     i = ranges[j].Start;
 
-                    int y = o.IndexOf(t1, i);
                     while (true)
                     {
                         i = o.IndexOf(title, i);
@@ -758,8 +750,6 @@ namespace sacd_extract_GUI
             {
                 public int Start;
                 public int End;
-
-                public Range() { }
             }
             #endregion
         }
