@@ -761,7 +761,6 @@ namespace sacd_extract_GUI {
 			lock( MultipleFiles.ISOFiles ) {
 				MultipleFiles.AddISO( Args );
 			}
-			string app		= (string)Args[ 0 ];
 			bool done		= (bool)Args[ 2 ];
 			ISOInfo iso		= (ISOInfo)Args[ 3 ];
 
