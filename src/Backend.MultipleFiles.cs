@@ -179,11 +179,11 @@ namespace sacd_extract_GUI
                                 in_Path_SACDr,
                                 _optionString,
                                 in_Output,
-                                new EventHandler(delegate (object param0, EventArgs param1)
+                                new EventHandler(delegate
                                 {
                                     ExtractTracksProgressChanged(ref _sessionpercent, in_CallbackProcessChanged);
                                 }),
-                                new EventHandler(delegate(object param0, EventArgs param1)
+                                new EventHandler(delegate
                 {
                 })
                         };
