@@ -37,17 +37,17 @@ namespace sacd_extract_GUI
                 string in_Path_SACDr  = (string)o[0];
                 string in_Path_ISO  = (string)o[1];
 
-                List<AreaInfo> _list = Core.ISOInfo.GetAreas(in_Path_SACDr, in_Path_ISO);
+                List<AreaInfo> _areas = Core.ISOInfo.GetAreas(in_Path_SACDr, in_Path_ISO);
 
                 // An image with no readable areas gets no entry, and the last path is not saved;
                 // the caller sees false in slot 2.
-                if (_list.Count < 1)
+                if (_areas.Count < 1)
                 {
                     o[2] = false;
                     return;
                 }
 
-                Core.ISOInfo newISOFile = new Core.ISOInfo(in_Path_ISO, _list);
+                Core.ISOInfo newISOFile = new Core.ISOInfo(in_Path_ISO, _areas);
                 newISOFile.Uniqueidentifier = Guid.NewGuid();
                 // Each new image starts from the tab's saved defaults, so later changes to one
                 // image never touch the others.

@@ -126,10 +126,10 @@ namespace sacd_extract_GUI
                 // Progress lines contain ", Total: ". The 12 characters from that marker (the
                 // 9-character marker plus 3 more) identify the current track. The callback fires
                 // only when they change, so it runs once per track rather than once per line.
-                int num = ln.IndexOf(", Total: ", 0);
-                if (num > -1)
+                int markerIndex = ln.IndexOf(", Total: ", 0);
+                if (markerIndex > -1)
                 {
-                    string newValue = ln.Substring(num, 12);
+                    string newValue = ln.Substring(markerIndex, 12);
                     if (!newValue.Equals(lastValue))
                     {
                         in_UpdateWorkingLabelWithTrackLabel(null, null);
